@@ -16,35 +16,6 @@ using Telnedex.ServiceTypes.PrinterStatus;
 namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 {
     /// <summary>
-    /// Keys for SoftwareVersionInfo.GetXMLUpdateAttribute. Each one names one attribute of a
-    /// version entry in the server's update data.
-    /// </summary>
-    public enum UpdateAttributes
-    {
-        NewVersion, ReleaseNotesUrl, NewVersionUpgURL, LocalFileName, RequiresAuthentication, TestMode, SpecialMessage
-        // <con version="3.6" newVersion="03.0.25" localFileName="fdmc-upg_0.15-v03.0.25.tar.gz"  releaseNotesUrl="generictest.html" newVersionUpgURL="Generic" maintenance="none" requiresAuthentication="1" testMode="0" specialMessage="This is a test."/>
-    }
- 
-    /// <summary>
-    /// Possible update states
-    /// </summary>
-    /// 
-    public enum UpdateState
-    {
-        // These are listed in display order
-        UpToDate,               // No software needs to be installed on printer.  No button.
-        ReadyForUpgrade,        // Ready for upgrade but cannot complete because printer is offline.  Don't show button.
-        AuthenticationFailed,   // If the port is secured, district can't get in without a password.  Show field for tech password.  Re-enable download button.
-        NeedsPassword,          // If the port is secured, district can't get in without a password.  Show field for tech password.  Re-enable download button.
-        IsDownloadingUPG,       // Show progress for file download to local.  Disable button.
-        DownloadUPGCanceled,    // Not used
-        UpgDownloaded,          // Tell user upgrade file download is complete.  Enable button to go send this thing to the printer.
-        IsSendingUPGToSystem,   // Tell user process is ongoing.  DISABLE BUTTON, so you can't hit "cancel", during this state.
-        SendUPGCanceled,        // Tell user upgrade did not complete.  Maybe dismiss the other window after n seconds? or have another "x"?
-        UpgSentToSystem         // Tell user upgrade is complete.  PUT the button up again, but need to also clean out the bin somehow.
-    } 
-
-    /// <summary>
     /// One printer's row. It wraps the printer's status item and compares the controller version
     /// with the server's target. It keeps the update state, button state and status text that the
     /// view binds to.

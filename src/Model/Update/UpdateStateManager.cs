@@ -4,7 +4,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 
     using Telnedex.GUI.Apps.TelnedexUpdater.Events;
 
-    using UpdateState = Telnedex.GUI.Apps.TelnedexUpdater.Model.Update.UpdateStateSpec.UpdateState;
+    using UpdateStateSpec = Telnedex.GUI.Apps.TelnedexUpdater.Model.Update;
     /// <summary>
     /// Tracks one update's progress. Each transition method moves only from the states it checks.
     /// An invalid call just writes a trace line, leaves the state as it was and throws nothing.
