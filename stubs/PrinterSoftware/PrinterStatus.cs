@@ -1,5 +1,5 @@
 // Stand-in for the printer software's printer status types and service (a device and its host
-// program, not rebuilt): the printers come from Printers.xml beside this assembly.
+// program, not rebuilt): the printers come from Printers.xml beside the program.
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -110,7 +110,7 @@ namespace Telnedex.ServiceTypes.PrinterStatus
     {
         public static XElement Load()
         {
-            return XDocument.Load(Path.Combine(Path.GetDirectoryName(typeof(PrinterData).Assembly.Location), "Printers.xml")).Root;
+            return XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Printers.xml")).Root;
         }
     }
 }
