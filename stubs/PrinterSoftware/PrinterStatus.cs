@@ -49,6 +49,14 @@ namespace Telnedex.ServiceTypes.PrinterStatus
             internal set { if (currentControllerVersion != value) { currentControllerVersion = value; PropertyChanged(this, new PropertyChangedEventArgs("CurrentControllerVersion")); } }
         }
     }
+
+    static class PrinterData
+    {
+        public static XElement Load()
+        {
+            return XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Printers.xml")).Root;
+        }
+    }
 }
 
 namespace Telnedex.ServiceLayer.PrinterStatus
@@ -100,17 +108,6 @@ namespace Telnedex.ServiceLayer.PrinterStatus
                 item.CurrentControllerVersion = p == null ? "" : (string)p.Attribute("controllerVersion");
                 item.StatusString = p == null ? "Offline" : (string)p.Attribute("status");
             }
-        }
-    }
-}
-
-namespace Telnedex.ServiceTypes.PrinterStatus
-{
-    static class PrinterData
-    {
-        public static XElement Load()
-        {
-            return XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Printers.xml")).Root;
         }
     }
 }
