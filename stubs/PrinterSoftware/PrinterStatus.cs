@@ -82,7 +82,7 @@ namespace Telnedex.ServiceLayer.PrinterStatus
             if (dispatcher != null && refresh)
             {
                 timer = new DispatcherTimer(TimeSpan.FromSeconds(pollSeconds), DispatcherPriority.Normal, (s, e) => Refresh(), dispatcher);
-                dispatcher.BeginInvoke(new Action(Refresh));
+                dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(Refresh));
             }
         }
 
@@ -102,7 +102,7 @@ namespace Telnedex.ServiceLayer.PrinterStatus
         void Refresh()
         {
             XElement data = PrinterData.Load();
-            foreach (PrinterStatusItem item in items)
+            foreach (PrinterStatusItem item in items.ToList())
             {
                 XElement p = data.Elements("printer").FirstOrDefault(e => (string)e.Attribute("name") == item.Printer.Name);
                 item.CurrentControllerVersion = p == null ? "" : (string)p.Attribute("controllerVersion");

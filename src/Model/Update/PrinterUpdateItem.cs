@@ -592,14 +592,12 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
             }
             set
             {
-                // Setting this calls CompareVersions, which may assign CurrentUpdateState again
-                // and re-enter this setter. The nesting stops because each setter acts only when
-                // the value actually changes.
+                // Stores the state and refreshes the message; the version comparison is left to
+                // the setters of the values it reads, so an update step is not reset here.
                 if (currentUpdateState != value)
                 {
                     currentUpdateState = value;
                     
-                    CompareVersions();
                     SetUpdateStatusMessage();
 
                     OnPropertyChanged(currentUpdateStatePropertyName);
