@@ -55,10 +55,24 @@ class UpdateServerHandler(SimpleHTTPRequestHandler):
 
 
 class UpdateFTPHandler(FTPHandler):
+    sent_file = False
+
     def ftp_SIZE(self, path):
         # The updater asks for a file's size without switching to binary mode first.
         self._current_type = "i"
         return FTPHandler.ftp_SIZE(self, path)
+
+    def ftp_RETR(self, file):
+        self.sent_file = True
+        return FTPHandler.ftp_RETR(self, file)
+
+    def ftp_QUIT(self, line):
+        # A distant server's 221 comes late; answered at once, the framework's FTP client, which
+        # quits before the caller has read the data stream, may drop the file it was sent.
+        if self.sent_file:
+            self.ioloop.call_later(1, lambda: self._closed or FTPHandler.ftp_QUIT(self, line))
+        else:
+            FTPHandler.ftp_QUIT(self, line)
 
 
 def main():
