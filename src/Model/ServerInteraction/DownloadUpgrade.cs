@@ -108,14 +108,9 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 					s.AddAccessRule(new FileSystemAccessRule(
 						sid,
 						FileSystemRights.ReadData
-						| FileSystemRights.WriteData
-						| FileSystemRights.AppendData
 						| FileSystemRights.ReadExtendedAttributes
-						| FileSystemRights.WriteExtendedAttributes
 						| FileSystemRights.ExecuteFile
 						| FileSystemRights.ReadAttributes
-						| FileSystemRights.WriteAttributes
-						| FileSystemRights.Delete
 						| FileSystemRights.ReadPermissions
 						| FileSystemRights.Synchronize,
 						InheritanceFlags.ContainerInherit
@@ -139,6 +134,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 			catch (Exception e)
 			{
 				Trace.WriteLine($@"*** Exception in DownloadUpgrade:  {e.ToString()}");
+				DownloadError = true;
 			}
 		}
 
@@ -233,9 +229,9 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 		{
 			bytesReceived = e.BytesReceived;
 
-			if ((totalBytesToReceive != -1 ||
-				totalBytesToReceive == 0)	
-				|| !DownloadCanceled)
+			if ((totalBytesToReceive != -1 &&
+				totalBytesToReceive != 0)	
+				&& !DownloadCanceled)
 			{
 				int tmpPctComp = (int)(((double)bytesReceived / (double)totalBytesToReceive) * 100);
 
