@@ -620,11 +620,14 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 
                         this.SpecialMessage = SoftwareVersionInfo.GetXMLUpdateAttribute(this.StatusItem.Printer.Gender.Type.ToString(), s, UpdateAttributes.SpecialMessage, IsOnMaintenance);
                         string reqAuth = SoftwareVersionInfo.GetXMLUpdateAttribute(this.StatusItem.Printer.Gender.Type.ToString(), s, UpdateAttributes.RequiresAuthentication, IsOnMaintenance);
-                        // Only "0" turns authentication off. Nothing here turns it back on, so
-                        // once false it stays false for this item.
+                        // Only "0" turns authentication off, for this lookup's entry alone.
                         if (reqAuth == "0")
                         {
                             this.RequiresAuthentication = false;
+                        }
+                        else
+                        {
+                            this.RequiresAuthentication = true;
                         }
 
                         if (this.StatusItem.StatusString == "Upgrade")
@@ -683,7 +686,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
                 Version target = new Version(TargetVersion);
 
                 // Taken only while the item still counts as up to date. If SoftwareUpToDate is
-                // already false, control goes to the branches below.
+                // already false, a higher target leaves the state as it is.
                 if (target > current && this.SoftwareUpToDate)
                 {
                     // The system is out of date.
@@ -703,7 +706,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
                     {
                         this.UpdateComplete = false;
                     }
-                    else
+                    else if (target <= current)
                     {
                         this.SoftwareUpToDate = true;
                         this.CurrentUpdateState = UpdateState.UpToDate;
@@ -728,7 +731,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
             {
                 folderPath.Append(Path.Combine(appData, "Brisavia", "LorbeBex"));
                 
-                this.UpgSavePath = folderPath.ToString() + this.LocalFileName;
+                this.UpgSavePath = Path.Combine(folderPath.ToString(), this.LocalFileName);
             }
             catch (Exception ex)
             {

@@ -209,9 +209,12 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
                         // this allows the tools to be updated, even when no password is available.
                         if (SoftwareVersionInfo.GetXMLUpdateAttribute(StatusItem.Printer.Gender.Type.ToString(), matchVersion, UpdateAttributes.RequiresAuthentication, IsOnMaintenance) == "0")
                         {
-                            // In this class only the constructor sets it to true, so one entry
-                            // with "0" keeps it false for this item.
+                            // Each lookup decides it again, so a later entry can require it.
                             RequiresAuthentication = false;
+                        }
+                        else
+                        {
+                            RequiresAuthentication = true;
                         }
 
                         if (StatusItem.StatusString == "Upgrade")
@@ -311,11 +314,10 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
                     }
                     // software is up to date and we've determined the the software is at the target version AND target version is lower.
                     // that means software is up to date and in normal operation.
-                    else
+                    else if (targetVersion <= currentVersion)
                     {
-                        // This branch covers a target that is equal or lower, and an
-                        // UpdateComplete item whose versions still differ. It also covers a higher
-                        // target once SoftwareUpToDate has already been cleared.
+                        // A higher target once SoftwareUpToDate has been cleared keeps the state,
+                        // so an update under way or still pending is not shown as up to date.
                         SoftwareUpToDate = true;
                         CurrentUpdateState = UpdateState.UpToDate; 
                     }
@@ -343,7 +345,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
                 // outside any one user's profile.
                 sb.Append(System.IO.Path.Combine(path, "Brisavia", "LorbeBex"));
                 // save this value in a property
-                UpgSavePath = sb.ToString() + LocalFileName;
+                UpgSavePath = System.IO.Path.Combine(sb.ToString(), LocalFileName);
 
             }
             catch(Exception x)
