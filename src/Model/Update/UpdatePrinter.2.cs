@@ -237,7 +237,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
             this.CurrentUpdateState = e.State;
             pui.CurrentUpdateState = e.State;
 
-            if ((e.State == UpdateState.ReadyForUpgrade) && !IsCanceled && !pui.DownloadError)
+            if ((e.State == UpdateState.ReadyForUpgrade) && !IsCanceled && !pui.DownloadError && !pui.SendUPGError)
             {
                 DownloadUPG();
             }
@@ -320,6 +320,9 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 
                 TelnedexInteropAPI.apiJob.AdminProgressChanged -= pui.OnDownloadProgressChangedHandler;
                 TelnedexInteropAPI.apiJob.SendUPGCompleted -= OnSendUPGCompletedHandler;
+                pui.PropertyChanged -= OnPrinterItemPropertyChangedHandler;
+                downloadUpgradeItem.ProgressChanged -= pui.OnDownloadProgressChangedHandler;
+                downloadUpgradeItem.PropertyChanged -= OnDownloadPropertyChangedHandler;
 
                 StateManager.SendUPGFinished();
                 AttemptCompleted = true;

@@ -196,7 +196,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 			CurrentUpdateState = e.State;
 			pui.CurrentUpdateState = e.State;
 
-			if (e.State == UpdateState.ReadyForUpgrade && !IsCanceled && !pui.DownloadError)
+			if (e.State == UpdateState.ReadyForUpgrade && !IsCanceled && !pui.DownloadError && !pui.SendUPGError)
 				DownloadUPG();
 
 			if (e.State == UpdateState.UpgDownloaded && !IsCanceled && !pui.SendUPGError)
@@ -255,9 +255,12 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 				pui.ProgressPercentage = 0;
 				pui.UpdateComplete = true;
 
-				// Detach from TelnedexInterop Event.
+				// Detach from TelnedexInterop Event, the printer item and the download.
 				TelnedexInteropAPI.apiJob.AdminProgressChanged -= pui.OnDownloadProgressChangedHandler;
 				TelnedexInteropAPI.apiJob.SendUPGCompleted -= OnSendUPGCompletedHandler;
+				pui.PropertyChanged -= OnPrinterItemPropertyChangedHandler;
+				downloadUpgradeItem.ProgressChanged -= pui.OnDownloadProgressChangedHandler;
+				downloadUpgradeItem.PropertyChanged -= OnDownloadPropertyChangedHandler;
 
 				this.StateManager.SendUPGFinished();
 				AttemptCompleted = true;
