@@ -327,6 +327,12 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.ViewModel
             {
                 // we're coming up empty, so we don't want the "up to date" message showing for now
                 TopPanelString = Resources.TopPanel_NoSystems;
+
+                // No item will report, so a hidden run ends here.
+                if( !ShowGUI )
+                {
+                    ExitApp();
+                }
             }
 
             // Set only after every item has been added. Until then OnStatusChangedHandler
@@ -485,6 +491,8 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.ViewModel
                 // When a system's TargetVersion > CurrentVersion and we can poll it -> a new update exists.
                 if(printerUpdateItem.TargetVersion != ""                                            && 
                    printerUpdateItem.TargetVersion != "..."                                         &&
+                   printerUpdateItem.CurrentVersion != ""                                           &&
+                   printerUpdateItem.CurrentVersion != "..."                                        &&
            new Version(printerUpdateItem.TargetVersion) > new Version(printerUpdateItem.CurrentVersion) &&
                    !printerUpdateItem.UpdateComplete )
                 {
@@ -517,6 +525,8 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.ViewModel
                 if(!printerUpdateItem.SoftwareUpToDate               &&
                     printerUpdateItem.TargetVersion     != "..."     &&
                     printerUpdateItem.TargetVersion     != ""        &&
+                    printerUpdateItem.CurrentVersion    != "..."     &&
+                    printerUpdateItem.CurrentVersion    != ""        &&
             new Version(printerUpdateItem.TargetVersion) > new Version(printerUpdateItem.CurrentVersion) &&
                     !printerUpdateItem.UpdateComplete )
                 {

@@ -146,6 +146,12 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.ViewModel
 			if (printerStatusList.Count < 1)
 			{
 				TopPanelString = Telnedex.GUI.Apps.TelnedexUpdater.GlobalResources.Resources.TopPanel_NoSystems;
+
+				// No item will report, so a hidden run ends here.
+				if (!ShowGUI)
+				{
+					ExitApp();
+				}
 			}
 		}
 		#endregion
@@ -300,9 +306,9 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.ViewModel
 			foreach (PrinterUpdateItem p in PrinterUpdateList)
 			{
 				// "" and "..." are placeholders that new Version cannot parse, so they are
-				// skipped. Parsed versions compare by component: "1.10" is newer than "1.9", and
-				// "2.1" is older than "2.1.0".
-				if (p.TargetVersion != "" && p.TargetVersion != "...")
+				// skipped, as is a current version not known yet. Parsed versions compare by
+				// component: "1.10" is newer than "1.9", and "2.1" is older than "2.1.0".
+				if (p.TargetVersion != "" && p.TargetVersion != "..." && p.CurrentVersion != "" && p.CurrentVersion != "...")
 				{
 					// Check version numbers
 					if (new Version(p.TargetVersion) > new Version(p.CurrentVersion))
@@ -333,7 +339,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.ViewModel
 			{
 				if (!p.SoftwareUpToDate)
 				{
-					if (p.TargetVersion != "..." && p.TargetVersion != "")
+					if (p.TargetVersion != "..." && p.TargetVersion != "" && p.CurrentVersion != "" && p.CurrentVersion != "...")
 					{
 						if (new Version(p.TargetVersion) > new Version(p.CurrentVersion))
 						{
