@@ -215,6 +215,11 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
                 // Each saved entry takes the server's latest version, not the printer's own. The
                 // next run therefore reminds only when the table moves past it.
                 item = versionTableList.Find(g => g.Gender == lgv.Gender);
+                // A gender the table does not list has no latest version to save.
+                if (item == null)
+                {
+                    continue;
+                }
                 listToSave.Add(new LatestGenderVersion(lgv.Gender, item.LatestVersion));
                 Trace.WriteLine(String.Format("### Adding to save list:  {0} | {1}", lgv.Gender, item.LatestVersion));
             }
@@ -240,21 +245,25 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
             }
 
             // A higher gender count is treated as a printer type not seen before, so the reminder
-            // is forced.
-            if (userList.Count > storedList.Count)
+            // is forced. Only genders the table lists are counted, since only they are saved.
+            if (userList.Count(u => versionTableList.Exists(g => g.Gender == u.Gender)) > storedList.Count)
             {
                 NewVersionAvailable = true;
                 OverrideNeverRemind = true;
             }
             else
             {
-                // A stored gender missing from the table, or an unparsable version, lands in the
-                // catch. Flags set before the exception stay set.
+                // A stored gender missing from the table is skipped. An unparsable version lands
+                // in the catch. Flags set before the exception stay set.
                 try
                 {
                     foreach (LatestGenderVersion lgv in storedList)
                     {
                         item = versionTableList.Find(g => g.Gender == lgv.Gender);
+                        if (item == null)
+                        {
+                            continue;
+                        }
                         if (new Version(item.LatestVersion) > new Version(lgv.LatestVersion))
                         {
                             NewVersionAvailable = true;

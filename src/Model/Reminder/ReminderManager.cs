@@ -239,8 +239,9 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
                 return;
             }
 
-            // User gender list is greater than the saved gender list
-            if (userList.Count > storedList.Count)
+            // User gender list is greater than the saved gender list. Only the genders the version
+            // table lists are saved, so only they are counted.
+            if (userList.Count(u => versionTableList.Exists(v => v.Gender == u.Gender)) > storedList.Count)
             {
                 NewVersionAvailable = true;
                 // Only a newer release or an extra model sets this. Only Initialize clears it.
@@ -257,9 +258,12 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
                         return (lgv.Gender == lgvFromFile.Gender);
                     });
 
-                    // If a stored gender has no entry in the version table, or a version string
-                    // doesn't parse, the exception ends the loop here. The catch below logs it,
-                    // and any flags set before it stay set.
+                    // A stored gender with no entry in the version table is skipped. If a version
+                    // string doesn't parse, the exception ends the loop here. The catch below logs
+                    // it, and any flags set before it stay set.
+                    if (lgvObject == null)
+                        continue;
+
                     Version latestVersionFromFile = new Version(lgvObject.LatestVersion);
                     Version savedVersion = new Version(lgvFromFile.LatestVersion);
 
