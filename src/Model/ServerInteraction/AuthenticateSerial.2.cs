@@ -17,7 +17,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
         private static string authenticationURL;
         /// <summary>
         /// Static and kept between calls. If a request throws, AuthenticateBySerialNumber returns
-        /// the previous call's response, or "" if no call has succeeded.
+        /// "".
         /// </summary>
         private static string authenticationResult;
         private static string checkMaintenanceURL;
@@ -77,6 +77,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
             catch( Exception e )
             {
                 Trace.WriteLine( string.Format("***Exception in getSoftwareVersionInfo:  {0}***", e.ToString() ));
+                authenticationResult = "";
             }
 
             return authenticationResult;

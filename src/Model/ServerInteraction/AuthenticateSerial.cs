@@ -29,8 +29,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 
         private static string authenticationURL;
         /// <summary>
-        /// Kept between calls and not cleared on failure. A failed call therefore returns the
-        /// previous response, or "" if none succeeded.
+        /// Kept between calls and cleared on failure, so a failed call returns "".
         /// </summary>
         private static string authenticationResult;
 
@@ -79,6 +78,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
             catch (Exception e)
             {
                 Trace.WriteLine(string.Format("***Exception in getSoftwareVersionInfo:  {0}***", e.ToString()));
+                authenticationResult = "";
             }
 
             return authenticationResult;
