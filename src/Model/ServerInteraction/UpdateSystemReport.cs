@@ -108,13 +108,13 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
         }
 
         /// <summary>
-        /// Takes the first interface reported as up, in the order the system lists them. Returns
-        /// null when none is up.
+        /// Takes the first ethernet interface reported as up, in the order the system lists them.
+        /// Returns null when none is up.
         /// </summary>
         private string GetMacAddress()
         {
             return NetworkInterface.GetAllNetworkInterfaces()
-               .Where(nic => nic.OperationalStatus == OperationalStatus.Up)
+               .Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                     .Select(nic => nic.GetPhysicalAddress().ToString())
                 .FirstOrDefault();
         }

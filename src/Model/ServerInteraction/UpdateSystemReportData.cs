@@ -54,11 +54,11 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
         private string GetMacAddress()
         {
 
-            // Takes the first adapter that is up, in system order, of any type.
+            // Takes the first ethernet adapter that is up, in system order.
             // PhysicalAddress.ToString gives hex digits with no separators, e.g. 001122AABBCC.
-            // Returns null when no adapter is up.
+            // Returns null when no such adapter is up.
             string macAddress = NetworkInterface.GetAllNetworkInterfaces()
-                .Where( nic => nic.OperationalStatus == OperationalStatus.Up )
+                .Where( nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet )
                 .Select( nic => nic.GetPhysicalAddress().ToString() )
                 .FirstOrDefault();
 
