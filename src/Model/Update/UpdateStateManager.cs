@@ -4,7 +4,6 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 
     using Telnedex.GUI.Apps.TelnedexUpdater.Events;
 
-    using UpdateStateSpec = Telnedex.GUI.Apps.TelnedexUpdater.Model.Update;
     /// <summary>
     /// Tracks one update's progress. Each transition method moves only from the states it checks.
     /// An invalid call just writes a trace line, leaves the state as it was and throws nothing.
@@ -33,13 +32,13 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
             // Both in-progress states may return here directly. UpgDownloaded, UpgSentToSystem and
             // AuthenticationFailed are not listed, so calling this from them leaves the state
             // unchanged.
-            if (CurrentUpdateState == UpdateStateSpec.UpdateState.INITIALIZING ||
-                CurrentUpdateState == UpdateStateSpec.UpdateState.ReadyForUpgrade ||
-                CurrentUpdateState == UpdateStateSpec.UpdateState.DownloadUPGCanceled ||
+            if (CurrentUpdateState == UpdateState.INITIALIZING ||
+                CurrentUpdateState == UpdateState.ReadyForUpgrade ||
+                CurrentUpdateState == UpdateState.DownloadUPGCanceled ||
                 CurrentUpdateState == UpdateState.SendUPGCanceled     ||
-                CurrentUpdateState == UpdateStateSpec.UpdateState.NeedsPassword ||
-                CurrentUpdateState == UpdateStateSpec.UpdateState.IsDownloadingUPG ||
-                CurrentUpdateState == UpdateStateSpec.UpdateState.IsSendingUPGToSystem)  // Can cancel either download or send
+                CurrentUpdateState == UpdateState.NeedsPassword ||
+                CurrentUpdateState == UpdateState.IsDownloadingUPG ||
+                CurrentUpdateState == UpdateState.IsSendingUPGToSystem)  // Can cancel either download or send
             {
                 CurrentUpdateState = UpdateState.ReadyForUpgrade;
             }
