@@ -160,7 +160,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
                     // The "v" prefix is removed, so "v2.1.3" becomes 2.1.3. Version compares
                     // numerically, so 2.10 > 2.9. A value without 2 to 4 numeric parts throws
                     // here, and nothing in this method catches it.
-                    currentVersion = new Version(genElem.Element("onMaintenanceTarget").Attribute("version").Value.ToString().Replace("v", ""));
+                    currentVersion = new Version(genElem.Element("onMaintenanceTarget").Attribute("version").Value.Replace("v", ""));
                     if (currentVersion > maxVersion)
                         maxVersion = currentVersion;
                 }
@@ -208,7 +208,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
             {
                 foreach (LatestGenderVersion userGV in userList)
                 {                    
-                    LatestGenderVersion lgvObject = (LatestGenderVersion)versionTableList.Find(delegate(LatestGenderVersion lgv)
+                    LatestGenderVersion lgvObject = versionTableList.Find(delegate(LatestGenderVersion lgv)
                        {
                            return (lgv.Gender == userGV.Gender);
                        });
@@ -253,7 +253,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
             {
                 foreach (LatestGenderVersion lgvFromFile in storedList)
                 {
-                    LatestGenderVersion lgvObject = (LatestGenderVersion)versionTableList.Find(delegate(LatestGenderVersion lgv)
+                    LatestGenderVersion lgvObject = versionTableList.Find(delegate(LatestGenderVersion lgv)
                     {
                         return (lgv.Gender == lgvFromFile.Gender);
                     });

@@ -233,7 +233,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 				totalBytesToReceive != 0)	
 				&& !DownloadCanceled)
 			{
-				int tmpPctComp = (int)(((double)bytesReceived / (double)totalBytesToReceive) * 100);
+				int tmpPctComp = (int)(((double)bytesReceived / totalBytesToReceive) * 100);
 
 				// only update if the percentage has changed
 				if (totalBytesToReceive > 0 && ProgressPercentage != tmpPctComp)
@@ -241,7 +241,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 					ProgressPercentage = tmpPctComp;
 					OnProgressChanged(sender, new System.ComponentModel.ProgressChangedEventArgs(
 						ProgressPercentage, e.UserState));
-					Trace.WriteLine($@"*** DLU {(string)e.UserState}  downloaded {e.BytesReceived} of {totalBytesToReceive} bytes. {ProgressPercentage} % complete...");
+					Trace.WriteLine($@"*** DLU {e.UserState}  downloaded {e.BytesReceived} of {totalBytesToReceive} bytes. {ProgressPercentage} % complete...");
 				}
 			}
 			else

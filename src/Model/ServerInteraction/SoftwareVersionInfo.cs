@@ -72,7 +72,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
                     XAttribute attr = root.Element("version").Element(currentVersion).Element(siteTargetString).Attribute(attributeDictionary[attribute]);
                     if (attr != null)
                     {
-                        outAttribute = attr.Value.ToString();
+                        outAttribute = attr.Value;
                     }
                 }
             }
@@ -154,8 +154,8 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
         public static void LoadTestModeValues()
         {
             XElement root = xDoc.Element("root").Element("testData").Element("data");
-            TestSerialNumber = root.Attribute("testSerialNumber").Value.ToString();
-            TestIP = root.Attribute("testIP").Value.ToString();
+            TestSerialNumber = root.Attribute("testSerialNumber").Value;
+            TestIP = root.Attribute("testIP").Value;
             Trace.WriteLine("*** Test Serial:  " + TestSerialNumber + " | Test IP:  " + TestIP);
         }
 
