@@ -171,8 +171,6 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 
 		private void GetFileSize()
 		{
-			long fileSize = 0;
-
 			try
 			{
 				FtpWebRequest request =
@@ -182,16 +180,10 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 				request.Method = "SIZE";
 				request.UseBinary = true;
 
-				FtpWebResponse response;
+				FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
-				response = (FtpWebResponse)request.GetResponse();
-				response = (FtpWebResponse)request.GetResponse();
-				response = (FtpWebResponse)request.GetResponse();
-
-				fileSize = response.ContentLength;
+				totalBytesToReceive = response.ContentLength;
 				response.Close();
-
-				totalBytesToReceive = fileSize;
 			}
 			catch (Exception e)
 			{

@@ -10,8 +10,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
             FtpWebRequest webRequest = (FtpWebRequest)base.GetWebRequest(address);
             webRequest.UsePassive = false;
 
-            string updatePassword = null;
-            updatePassword = TelnedexInteropAPI.GetUpdatePassword();
+            string updatePassword = TelnedexInteropAPI.GetUpdatePassword();
 
             webRequest.Credentials = new NetworkCredential("UPDATE_FTP_USER", updatePassword);
             return webRequest;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Security;
-using System.Text;
 using System.Windows;
 using Telnedex.GUI.Apps.TelnedexUpdater.Events;
 using Telnedex.GUI.Apps.TelnedexUpdater.GlobalResources;
@@ -335,7 +334,6 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
         void SetUPGSavePath()
         {
             // build a save path for the downloaded software update
-            StringBuilder sb = new StringBuilder();
             // begin with the common application data folder
             string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             // add in the Brisavia folder
@@ -343,9 +341,8 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
             {
                 // CommonApplicationData is shared by all users of the machine, so the file is kept
                 // outside any one user's profile.
-                sb.Append(System.IO.Path.Combine(path, "Brisavia", "LorbeBex"));
                 // save this value in a property
-                UpgSavePath = System.IO.Path.Combine(sb.ToString(), LocalFileName);
+                UpgSavePath = System.IO.Path.Combine(path, "Brisavia", "LorbeBex", LocalFileName);
 
             }
             catch(Exception x)

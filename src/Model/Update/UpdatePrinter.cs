@@ -42,7 +42,6 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
 			StateManager.StateChanged += OnStateManagerChangedHandler;
 
 			// Printer Item property changed hook
-			pui = printerUpdateItem;
 			pui.PropertyChanged += OnPrinterItemPropertyChangedHandler;
 
 			// Download Upgrade Item
