@@ -39,9 +39,9 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
                 {
                     outValues["Authenticated"] = repData.Authenticated;
                     outValues["DownloadAttempts"] = repData.DownloadAttempts.ToString();
-                    // DownloadDuration is in 100 ns ticks, so dividing by 10,000,000 gives whole
+                    // DownloadDuration is in 100 ns ticks, so dividing by TicksPerSecond gives whole
                     // seconds, truncated. For example, 25,000,000 ticks is sent as 2.
-                    outValues["DownloadDuration"] = ((int)(repData.DownloadDuration / 10000000)).ToString();  // convert to seconds
+                    outValues["DownloadDuration"] = ((int)(repData.DownloadDuration / TimeSpan.TicksPerSecond)).ToString();  // convert to seconds
                     outValues["DownloadCompleted"] = repData.DownloadComplete;
                     outValues["FromVersion"] = repData.FromVersion;
                     outValues["LaunchMethod"] = repData.LaunchMethod;
