@@ -72,7 +72,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.ViewModel
 			product = p3DApp.RootProgDataDirectoryName;
 			Assembly a = Assembly.GetExecutingAssembly();
 			Version v = a.GetName().Version;
-			version = string.Format("{0}.{1}", v.Major, v.Minor, CultureInfo.InvariantCulture);
+			version = string.Format(CultureInfo.InvariantCulture, "{0}.{1}", v.Major, v.Minor);
 
 			strataDir = Path.GetDirectoryName(a.Location);
 			string progDataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
