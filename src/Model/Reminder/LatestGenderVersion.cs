@@ -56,7 +56,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
         /// <summary>
         /// This is the value GetObjectData writes under "latestVerson".
         /// </summary>
-        private string lastestVersion; // save the version so we can warn the user later.
+        private string latestVersion; // save the version so we can warn the user later.
 
         /// <summary>
         /// Gets/Sets the current latest version.
@@ -65,11 +65,11 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
         {
             get 
             { 
-                return lastestVersion; 
+                return latestVersion; 
             }
             set
             {
-                lastestVersion = value;
+                latestVersion = value;
             }
         }
 

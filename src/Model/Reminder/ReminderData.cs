@@ -73,7 +73,7 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
     public class LatestGenderVersion : ISerializable
     {
         string gender;
-        string lastestVersion;
+        string latestVersion;
 
         /// <summary>
         /// XmlSerializer needs this to create list items when reading the file.
@@ -115,11 +115,11 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Reminder
         { 
             get
             {
-                return this.lastestVersion;
+                return this.latestVersion;
             }
             set
             {
-                lastestVersion = value;
+                latestVersion = value;
             }
         }
     }

@@ -225,12 +225,12 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.ServerInteraction
 				totalBytesToReceive != 0)	
 				&& !DownloadCanceled)
 			{
-				int tmpPctComp = (int)(((double)bytesReceived / totalBytesToReceive) * 100);
+				int percentComplete = (int)(((double)bytesReceived / totalBytesToReceive) * 100);
 
 				// only update if the percentage has changed
-				if (totalBytesToReceive > 0 && ProgressPercentage != tmpPctComp)
+				if (totalBytesToReceive > 0 && ProgressPercentage != percentComplete)
 				{
-					ProgressPercentage = tmpPctComp;
+					ProgressPercentage = percentComplete;
 					OnProgressChanged(sender, new System.ComponentModel.ProgressChangedEventArgs(
 						ProgressPercentage, e.UserState));
 					Trace.WriteLine($@"*** DLU {e.UserState}  downloaded {e.BytesReceived} of {totalBytesToReceive} bytes. {ProgressPercentage} % complete...");

@@ -629,11 +629,11 @@ namespace Telnedex.GUI.Apps.TelnedexUpdater.Model.Update
                 // Keeps only the first match of one or two digits, a dot, then one or two digits.
                 // "2.14.17 Controller Version" gives "2.14", "123.4" gives "23.4", and a value
                 // with no such pattern, such as "...", gives "".
-                System.Text.RegularExpressions.Regex objNaturalPattern = new System.Text.RegularExpressions.Regex("[0-9]{1,2}[.][0-9]{1,2}");
+                System.Text.RegularExpressions.Regex versionPattern = new System.Text.RegularExpressions.Regex("[0-9]{1,2}[.][0-9]{1,2}");
 
                 if (value != null)
                 {
-                    str = objNaturalPattern.Match(value).Value;
+                    str = versionPattern.Match(value).Value;
                 }
                 else
                 {
